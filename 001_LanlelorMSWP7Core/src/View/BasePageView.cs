@@ -1,0 +1,27 @@
+using System.Windows.Navigation;
+using Microsoft.Phone.Controls;
+using Lanlelor.MS.WP7.Core.ViewModel;
+
+namespace Lanlelor.MS.WP7.Core.View
+{
+    public class BasePageView : PhoneApplicationPage
+    {
+        public BasePageView()
+        {
+
+        }
+
+        /// <summary>
+        /// Base class runs first; the view model is told about parameters only when the query
+        /// string has at least one entry and the data context derives from BaseViewModel.
+        /// </summary>
+        protected override void OnNavigatedTo(NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+            if (this.NavigationContext.QueryString.Count > 0 && this.DataContext is BaseViewModel)
+            {
+                (this.DataContext as BaseViewModel).OnNavigatedToWithParams(this.NavigationContext.QueryString);
+            }
+        }
+    }
+}
