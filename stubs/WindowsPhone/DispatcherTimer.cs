@@ -38,7 +38,7 @@ namespace System.Windows.Threading
         internal static void Pump(TimeSpan duration)
         {
             DateTime end = DateTime.UtcNow + duration;
-            do
+            while (true)
             {
                 foreach (DispatcherTimer timer in Started.ToArray())
                 {
@@ -48,13 +48,16 @@ namespace System.Windows.Threading
                         timer.Tick(timer, EventArgs.Empty);
                     }
                 }
+                if (DateTime.UtcNow >= end)
+                {
+                    return;
+                }
                 DateTime next = Started.Select(t => t._due).Concat(new[] { end }).Min();
                 if (next > DateTime.UtcNow)
                 {
                     Thread.Sleep(next - DateTime.UtcNow);
                 }
             }
-            while (DateTime.UtcNow < end);
         }
     }
 }
