@@ -14,6 +14,7 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
+using Microsoft.Xna.Framework.Audio;
 
 namespace WindowsPhone
 {
@@ -26,6 +27,7 @@ namespace WindowsPhone
         public static void Run(Application app)
         {
             IsolatedStorageSettings.Unload();
+            Microphone.Unload();
             List<IApplicationService> services = app.ApplicationLifetimeObjects.OfType<IApplicationService>().ToList();
             foreach (IApplicationService service in services)
             {

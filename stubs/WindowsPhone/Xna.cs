@@ -72,6 +72,14 @@ namespace Microsoft.Xna.Framework.Audio
             get { return _clock == null ? _read : GetSampleSizeInBytes(_clock.Elapsed); }
         }
 
+        /// <summary>
+        /// Drops the microphone and the listeners of an earlier run, as a new process has none.
+        /// </summary>
+        internal static void Unload()
+        {
+            _default = null;
+        }
+
         public int GetSampleSizeInBytes(TimeSpan duration)
         {
             return (int)(duration.TotalSeconds * SampleRate) * 2;

@@ -318,9 +318,12 @@ namespace VoiceNotes.ViewModels
 
         private void StopRecord()
         {
-            // Collects the audio captured since the last BufferReady before the microphone stops.
+            // Collects the audio captured since the last BufferReady before the microphone stops;
+            // the buffer is cut to what was captured, so no silence is appended.
             byte[] microBuffer = new byte[_mic.GetSampleSizeInBytes(_mic.BufferDuration)];
-            RecordedBytes += _mic.GetData(microBuffer);
+            int capturedBytes = _mic.GetData(microBuffer);
+            RecordedBytes += capturedBytes;
+            Array.Resize(ref microBuffer, capturedBytes);
             _micBuffersCollection.Add(microBuffer);
 
             _mic.Stop();
