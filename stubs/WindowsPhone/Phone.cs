@@ -14,7 +14,8 @@ namespace Microsoft.Phone.Controls
 {
     public class PhoneApplicationFrame : ContentControl
     {
-        private readonly Stack<PhoneApplicationPage> _backStack = new Stack<PhoneApplicationPage>();
+        private readonly Stack<NavigationEventArgs> _backStack = new Stack<NavigationEventArgs>();
+        private NavigationEventArgs _current;
 
         public PhoneApplicationFrame()
         {
@@ -50,7 +51,7 @@ namespace Microsoft.Phone.Controls
                     Type type = assembly.GetType(xaml.Attribute(XName.Get("Class", "http://schemas.microsoft.com/winfx/2006/xaml")).Value);
                     PhoneApplicationPage page = (PhoneApplicationPage)Activator.CreateInstance(type);
                     page.NavigationContext = new NavigationContext(parts.Length > 1 ? parts[1] : string.Empty);
-                    Show(page, source, true);
+                    Show(new NavigationEventArgs(page, source), true);
                     return true;
                 }
             }
@@ -63,24 +64,22 @@ namespace Microsoft.Phone.Controls
 
         public void GoBack()
         {
-            PhoneApplicationPage page = _backStack.Pop();
-            Show(page, null, false);
+            Show(_backStack.Pop(), false);
         }
 
-        private void Show(PhoneApplicationPage page, Uri source, bool forward)
+        private void Show(NavigationEventArgs args, bool forward)
         {
-            NavigationEventArgs args = new NavigationEventArgs(page, source);
-            PhoneApplicationPage left = Content as PhoneApplicationPage;
-            if (left != null)
+            if (_current != null)
             {
-                left.OnNavigatedFrom(args);
+                ((PhoneApplicationPage)_current.Content).OnNavigatedFrom(args);
                 if (forward)
                 {
-                    _backStack.Push(left);
+                    _backStack.Push(_current);
                 }
             }
-            Content = page;
-            page.OnNavigatedTo(args);
+            _current = args;
+            Content = args.Content;
+            ((PhoneApplicationPage)args.Content).OnNavigatedTo(args);
             if (Navigated != null)
             {
                 Navigated(this, args);
