@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using Lanlelor.MS.WP7.Core.Services.Navigation;
 using Microsoft.Phone.Shell;
 using VoiceNotes;
 using VoiceNotes.ViewModels;
@@ -20,6 +22,8 @@ namespace Tests
 
         public AppTests()
         {
+            // Each test starts the app as a new process would, with no container of an earlier app.
+            typeof(App).GetField("_ioc", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             IsolatedStorageFile.GetUserStoreForApplication().Remove();
             File.WriteAllBytes(_microphone, Voice);
             File.Delete(_speaker);
@@ -104,6 +108,12 @@ namespace Tests
             Assert.IsType<PhoneApplicationService>(app.ApplicationLifetimeObjects[1]);
             Assert.Contains("[2] (Record) disabled", screens[1]);
             Assert.Contains("Saved notes can be found here.", screens[1]);
+
+            MainPage first = (MainPage)app.RootFrame.Content;
+            App.IoC.Resolve<INavigationService>().NavigateTo(new Uri("/MainPage.xaml", UriKind.Relative));
+            Assert.NotSame(first, app.RootFrame.Content);
+            App.IoC.Resolve<INavigationService>().GoBack();
+            Assert.Same(first, app.RootFrame.Content);
         }
 
         [Fact]

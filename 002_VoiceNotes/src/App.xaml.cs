@@ -20,7 +20,7 @@ namespace VoiceNotes
 
         /// <summary>
         /// Created on first use of IoC, not in the constructor, because the navigation service
-        /// needs the root visual frame.
+        /// needs the root frame that InitializePhoneApplication creates.
         /// </summary>
         private static IMicroIocContainer _ioc;
 
@@ -35,10 +35,10 @@ namespace VoiceNotes
                 if (_ioc == null)
                 {
                     _ioc = new MicroIocContainer();
-                    // Application.Current.RootVisual is only set once the first navigation
-                    // completes (see CompleteInitializePhoneApplication), so resolving before then
-                    // hands the service a null frame.
-                    _ioc.RegisterInstance<INavigationService>(new NavigationService(Application.Current.RootVisual as PhoneApplicationFrame), null);
+                    // The root frame, not RootVisual: RootVisual is only set once the first
+                    // navigation completes (see CompleteInitializePhoneApplication), after the
+                    // first page has resolved its view model.
+                    _ioc.RegisterInstance<INavigationService>(new NavigationService(((App)Application.Current).RootFrame), null);
                     _ioc.RegisterInstance(new UIStrings());
                 }
                 return _ioc;
