@@ -66,7 +66,7 @@ namespace Lanlelor.MS.WP7.Core.Helpers
                 MessageBox.Show(ex.Message);
             }
 
-            return default(T); ;
+            return default(T);
         }
 
         /// <summary>
@@ -125,10 +125,9 @@ namespace Lanlelor.MS.WP7.Core.Helpers
                     using (IsolatedStorageFileStream inFile = isoStore.OpenFile(isoFile, System.IO.FileMode.Open))
                     {
                         byte[] arr = new byte[inFile.Length];
-                        int count = 0;
                         // A single Read call is relied on to fill the whole buffer; the length
                         // cast to int limits files to about 2 GB.
-                        inFile.Read(arr, count, (int)inFile.Length);
+                        inFile.Read(arr, 0, (int)inFile.Length);
                         inFile.Close();
                         return arr;
                     }

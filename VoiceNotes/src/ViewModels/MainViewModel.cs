@@ -99,7 +99,7 @@ namespace VoiceNotes.ViewModels
 
         #endregion
 
-        #region PlayaProperties
+        #region PlayerProperties
 
         private ObservableCollection<VoiceNoteModel> _notesList;
         public ObservableCollection<VoiceNoteModel> NotesList { get { return _notesList; } }
@@ -311,7 +311,7 @@ namespace VoiceNotes.ViewModels
             // The time stamp is to the second; two recordings started in the same second on the
             // same day get the same path.
             this._currentRecordingFile = string.Format(
-                string.Format("{0}/{1}/{2}/VoiceNote{3}.mp3", now.Year, now.Month, now.Day, now.ToString("HH-mm-ss")));
+                "{0}/{1}/{2}/VoiceNote{3}.mp3", now.Year, now.Month, now.Day, now.ToString("HH-mm-ss"));
             _mic.Start();
             IsRecording = true;
         }
@@ -342,7 +342,7 @@ namespace VoiceNotes.ViewModels
 
         #endregion
 
-        #region PlayaMethods
+        #region PlayerMethods
 
         void Playback_BufferNeeded(object sender, EventArgs e)
         {

@@ -9,25 +9,25 @@ namespace Lanlelor.MS.WP7.Core.Services.Navigation
     /// </summary>
     public class NavigationService: INavigationService
     {
-        PhoneApplicationFrame _rootVisual;
+        PhoneApplicationFrame _rootFrame;
 
         public NavigationService(PhoneApplicationFrame rootFrame)
         {
-            this._rootVisual = rootFrame;
+            this._rootFrame = rootFrame;
         }
 
         #region INavigationService Members
 
         public void NavigateTo(Uri uri)
         {
-            this._rootVisual.Navigate(uri);
+            this._rootFrame.Navigate(uri);
         }
 
         public void GoBack()
         {
             // Going back with an empty back stack is silently ignored.
-            if (this._rootVisual.CanGoBack)
-                this._rootVisual.GoBack();
+            if (this._rootFrame.CanGoBack)
+                this._rootFrame.GoBack();
         }
         #endregion
     }
